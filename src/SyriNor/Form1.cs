@@ -9,6 +9,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
+using System.IO;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -30,6 +32,17 @@ namespace SyriNor
         /// 歌词文本
         /// </summary>
         Dictionary<double, string> LrcWord = null;
+
+        /// <summary>
+        /// 版本服务器地址与版本信息
+        /// </summary>
+        string getText = CommonHelper.ApiUrl + "version";
+        string VerId = "", VerMessage = "", VerMessUrl = "", GroupUrl = "", HelpWeUrl = "", AlipayUrl = "";
+
+        /// <summary>
+        /// 平台代码，顺序与 cb_mType 的项相同
+        /// </summary>
+        string[] mTypes = { "qq", "wy", "kg", "kw", "xm", "bd", "mg", "xmly" };
 
 
         private int DownListId = 0;
@@ -609,6 +622,62 @@ namespace SyriNor
             }
         }
 
+        /// <summary>
+        /// 关闭应用程序
+        /// </summary>
+        public void FormClose()
+        {
+            Application.Exit();
+        }
+
+        /// <summary>
+        /// 把歌单列表存入注册表 playList
+        /// </summary>
+        public void setPlayList()
+        {
+            try
+            {
+                JArray list = new JArray();
+                foreach (DSkinGridListRow row in dSkinGridList2.Rows)
+                {
+                    JArray cells = new JArray();
+                    foreach (DSkinGridListCell cell in row.Cells)
+                    {
+                        cells.Add(Convert.ToString(cell.Value));
+                    }
+                    list.Add(cells);
+                }
+                Registry.CurrentUser.CreateSubKey("Software\\MusicTools").SetValue("playList", list.ToString(Newtonsoft.Json.Formatting.None));
+            }
+            catch (Exception err)
+            {
+                CommonHelper.AddLog(err.ToString());
+            }
+        }
+
+        /// <summary>
+        /// 从注册表 playList 读回歌单列表
+        /// </summary>
+        public void getPlayList()
+        {
+            try
+            {
+                foreach (JArray cells in JArray.Parse(regkey.GetValue("playList").ToString()))
+                {
+                    dSkinGridList2.Rows.AddRow(cells.ToObject<object[]>());
+                }
+            }
+            catch (Exception err)
+            {
+                CommonHelper.AddLog(err.ToString());
+            }
+        }
+
+        private void dSkinButton1_Click(object sender, EventArgs e)
+        {
+            new FrmCreateSongList(this).ShowDialog();
+        }
+
 
         private void dSkinGridList1_DoubleClick(object sender, EventArgs e)
         {
@@ -734,6 +803,24 @@ namespace SyriNor
                 CommonHelper.AddLog(err.ToString());
             }
 
+        }
+
+        /// <summary>
+        /// 按所选音质取歌曲链接，歌曲没有时取较低的音质：{ 链接, 扩展名 }，都没有时链接为空
+        /// </summary>
+        public string[] GetMusicUrl(string Json)
+        {
+            string[] qualities = { "flac", "320", "192", "128" };
+            int start = xzyz_WuSun.Checked ? 0 : xzyz_JiGao.Checked ? 1 : xzyz_JiaoGao.Checked ? 2 : 3;
+            for (int i = start; i < qualities.Length; i++)
+            {
+                string url = CommonHelper.GetAnyUrl(CommonHelper.GetSongResult(Json, "Url" + qualities[i]));
+                if (!string.IsNullOrEmpty(url))
+                {
+                    return new string[] { url, Path.GetExtension(url).TrimStart('.') };
+                }
+            }
+            return new string[] { "", "" };
         }
 
 
@@ -1015,6 +1102,132 @@ namespace SyriNor
         {
             DataTable dt = InitDt(strName.ToString());
             UpdateGV(dt);
+        }
+
+        /// <summary>
+        /// 向服务器查询歌曲，列与 dSkinGridList1 的 DataPropertyName 相同
+        /// </summary>
+        public DataTable InitDt(string strName)
+        {
+            DataTable dt = new DataTable();
+            foreach (DSkinGridListColumn column in dSkinGridList1.Columns)
+            {
+                dt.Columns.Add(column.DataPropertyName);
+            }
+            try
+            {
+                JArray songs = JArray.Parse(CommonHelper.GetHtml(CommonHelper.ApiUrl + "search?source=" + mTypes[cb_mType.SelectedIndex] + "&keyword=" + Uri.EscapeDataString(strName)));
+                for (int i = 0; i < songs.Count; i++)
+                {
+                    DataRow dr = dt.NewRow();
+                    foreach (DataColumn dc in dt.Columns)
+                    {
+                        dr[dc] = CommonHelper.GetSongResult(songs[i].ToString(), dc.ColumnName);
+                    }
+                    dr["Id"] = i + 1;
+                    dr["Json"] = songs[i].ToString();
+                    dt.Rows.Add(dr);
+                }
+            }
+            catch (Exception err)
+            {
+                CommonHelper.AddLog(err.ToString());
+            }
+            return dt;
+        }
+
+        public void UpdateGV(DataTable dt)
+        {
+            this.Invoke(new MethodInvoker(delegate
+            {
+                dSkinGridList1.DataSource = dt;
+                loding.Visible = false;
+            }));
+        }
+
+        /// <summary>
+        /// 下载选中的歌曲
+        /// </summary>
+        private void 下载歌曲ToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                Directory.CreateDirectory(DownloadLujing.Text);
+                foreach (DSkinGridListRow row in dSkinGridList1.SelectedItems)
+                {
+                    string Json = row.Cells[10].Value.ToString();
+                    string[] url = GetMusicUrl(Json);
+                    string SongName = CommonHelper.GetSongResult(Json, "SongName");
+                    string ArtistName = CommonHelper.GetSongResult(Json, "ArtistName");
+                    string fileName = gs_gm.Checked ? ArtistName + " - " + SongName : gm_.Checked ? SongName : SongName + " - " + ArtistName;
+                    fileName += "." + url[1];
+                    DownListId += 1;
+                    dSkinGridList3.Rows.AddRow(new object[] { DownListId, fileName, "", 0, "0%", "", "", "", string.IsNullOrEmpty(url[0]) ? "未获取到有效歌曲链接" : "等待下载", url[0],
+                        CommonHelper.GetAnyUrl(CommonHelper.GetSongResult(Json, "LrcUrl")), CommonHelper.GetAnyUrl(CommonHelper.GetSongResult(Json, "PicUrl")),
+                        CommonHelper.GetSongResult(Json, "Type"), SongName, ArtistName, CommonHelper.GetSongResult(Json, "AlbumName"), "" });
+                    if (!string.IsNullOrEmpty(url[0]))
+                    {
+                        dlf.AddDown(url[0], DownloadLujing.Text, DownListId, fileName);
+                    }
+                }
+                dlf.StartDown();
+            }
+            catch (Exception err)
+            {
+                CommonHelper.AddLog(err.ToString());
+            }
+        }
+
+        /// <summary>
+        /// 下载进度：更新任务行，下载完成后按设置保存歌词与封面
+        /// </summary>
+        private void SendMsgHander(Gac.DownMsg msg)
+        {
+            try
+            {
+                this.Invoke(new MethodInvoker(delegate
+                {
+                    foreach (DSkinGridListRow row in dSkinGridList3.Rows)
+                    {
+                        if (row.Cells[0].Value.ToString() != msg.Id.ToString())
+                        {
+                            continue;
+                        }
+                        row.Cells[2].Value = (msg.Length / 1048576.0).ToString("0.00") + " MB";
+                        row.Cells[3].Value = msg.Size;
+                        row.Cells[4].Value = msg.Progress.ToString("0") + "%";
+                        row.Cells[5].Value = (msg.Speed / 1024).ToString("0") + " KB/s";
+                        if (msg.Tag == Gac.DownStatus.Error)
+                        {
+                            row.Cells[8].Value = "下载失败：" + msg.ErrMessage;
+                            CommonHelper.AddLog(msg.ErrMessage);
+                        }
+                        else if (msg.Tag == Gac.DownStatus.End)
+                        {
+                            string path = Path.Combine(DownloadLujing.Text, row.Cells[1].Value.ToString());
+                            string lrcUrl = row.Cells[10].Value.ToString();
+                            string picUrl = row.Cells[11].Value.ToString();
+                            if (DL_Lyric.Checked && !string.IsNullOrEmpty(lrcUrl))
+                            {
+                                new WebClient().DownloadFile(lrcUrl, Path.ChangeExtension(path, "lrc"));
+                            }
+                            if (DL_Pic.Checked && !string.IsNullOrEmpty(picUrl))
+                            {
+                                new WebClient().DownloadFile(picUrl, Path.ChangeExtension(path, Path.GetExtension(picUrl)));
+                            }
+                            row.Cells[8].Value = "下载完成";
+                        }
+                        else
+                        {
+                            row.Cells[8].Value = "下载中";
+                        }
+                    }
+                }));
+            }
+            catch (Exception err)
+            {
+                CommonHelper.AddLog(err.ToString());
+            }
         }
     }
 }
