@@ -111,7 +111,7 @@ namespace MusicTools
         {
             try
             {
-                return Image.FromStream(new MemoryStream(new WebClient().DownloadData(url)));
+                return new Bitmap(Image.FromStream(new MemoryStream(new WebClient().DownloadData(url))));
             }
             catch (Exception err)
             {
