@@ -25,7 +25,10 @@ namespace MusicTools.Tests
             for (int i = 0; i < 50 && CommonHelper.GetHtml(CommonHelper.ApiUrl + "version") == ""; i++) Thread.Sleep(100);
         }
 
-        public void Dispose() => server.Kill();
+        public void Dispose()
+        {
+            if (!server.HasExited) server.Kill();
+        }
     }
 
     public class JobTests : IClassFixture<ServerFixture>, IDisposable
