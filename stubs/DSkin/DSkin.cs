@@ -186,7 +186,7 @@ namespace DSkin.Controls
             int y = AutoScrollPosition.Y;
             foreach (DuiBaseControl item in Items)
             {
-                item.Location = new Point(0, y);
+                item.SetBounds(0, y, Width - SystemInformation.VerticalScrollBarWidth, item.Height);
                 y += item.Height;
             }
         }
