@@ -1119,13 +1119,14 @@ namespace SyriNor
                 JArray songs = JArray.Parse(CommonHelper.GetHtml(CommonHelper.ApiUrl + "search?source=" + mTypes[cb_mType.SelectedIndex] + "&keyword=" + Uri.EscapeDataString(strName)));
                 for (int i = 0; i < songs.Count; i++)
                 {
+                    string Json = songs[i].ToString();
                     DataRow dr = dt.NewRow();
                     foreach (DataColumn dc in dt.Columns)
                     {
-                        dr[dc] = CommonHelper.GetSongResult(songs[i].ToString(), dc.ColumnName);
+                        dr[dc] = CommonHelper.GetSongResult(Json, dc.ColumnName);
                     }
                     dr["Id"] = i + 1;
-                    dr["Json"] = songs[i].ToString();
+                    dr["Json"] = Json;
                     dt.Rows.Add(dr);
                 }
             }

@@ -314,11 +314,13 @@ namespace DSkin.Controls
         private void BuildColumns()
         {
             header.Controls.Clear();
+            int x = 0;
             foreach (DSkinGridListColumn column in Columns.Where(c => c.Visble))
             {
-                header.Controls.Add(new Label { Text = column.Name, Width = column.Width, Height = RowHeight, Left = header.Controls.Count == 0 ? 0 : header.Controls[header.Controls.Count - 1].Right, TextAlign = ContentAlignment.MiddleLeft });
+                header.Controls.Add(new Label { Text = column.Name, Bounds = new Rectangle(x, 0, column.Width, RowHeight), TextAlign = ContentAlignment.MiddleLeft });
+                x += column.Width;
             }
-            header.Width = Columns.Where(c => c.Visble).Sum(c => c.Width);
+            header.Width = x;
             foreach (DSkinGridListRow row in Rows) FillCells(row);
         }
 
