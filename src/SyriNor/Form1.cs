@@ -765,13 +765,15 @@ namespace SyriNor
                 // Index 10 is the "音质" column bound to Json, the eleventh column added in
                 // Form1_Load. Inserting or reordering columns there shifts this index and makes
                 // playback read the wrong cell.
-                string Json = dSkinGridList1.Rows[bofangID].Cells[10].Value.ToString();
+                string Json = (string)this.Invoke(new Func<string>(() => dSkinGridList1.Rows[bofangID].Cells[10].Value.ToString()));
                 string Geturl = GetMusicUrl(Json)[0].ToString();
                 string mName = CommonHelper.GetSongResult(Json, "SongName") + " - " + CommonHelper.GetSongResult(Json, "ArtistName");
                 string PicURL = CommonHelper.GetAnyUrl(CommonHelper.GetSongResult(Json, "PicUrl"));
 
                 this.Invoke(new MethodInvoker(delegate
                 {
+                    // A later click or next has started another track: this one is dropped.
+                    if (bofangID != this.bofangID) return;
                     if (!string.IsNullOrEmpty(Geturl))
                     {
                         SetIsPlay(bofangID);
