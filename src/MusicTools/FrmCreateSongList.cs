@@ -48,79 +48,78 @@ namespace MusicTools
 				// Row numbers are 1-based, taken from the current row count, e.g. 3 existing rows
 				// gives 4.
 				int index = this.f1.dSkinGridList2.RowCount + 1;
-				string text = this.dSkinTextBox1.Text.Trim();
-				string text2 = this.dSkinTextBox4.Text.Trim();
+				string url = this.dSkinTextBox1.Text.Trim();
+				string listName = this.dSkinTextBox4.Text.Trim();
 				string listType = this.GetListType();
 				// A null result from GetListSource makes this indexing throw, and the catch below
 				// logs and shows that exception.
-				string text3 = this.GetListSource(text)[0];
-				string text4 = this.GetListSource(text)[1];
+				string source = this.GetListSource(url)[0];
+				string listId = this.GetListSource(url)[1];
 				// The name is validated before the link, so an empty name is reported even when
 				// the link is also bad.
-				if (string.IsNullOrEmpty(text2))
+				if (string.IsNullOrEmpty(listName))
 				{
 					MessageBox.Show("请填写歌单名称！", "", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
-				else if (!string.IsNullOrEmpty(text3) && !string.IsNullOrEmpty(text4))
+				else if (!string.IsNullOrEmpty(source) && !string.IsNullOrEmpty(listId))
 				{
-					string value;
 					// Maps source codes to display names. An unknown code is left unchanged.
-					if ((value = text3) != null)
+					if (source != null)
 					{
-						if (!(value == "qq"))
+						if (!(source == "qq"))
 						{
-							if (!(value == "wy"))
+							if (!(source == "wy"))
 							{
-								if (!(value == "kg"))
+								if (!(source == "kg"))
 								{
-									if (!(value == "kw"))
+									if (!(source == "kw"))
 									{
-										if (!(value == "xm"))
+										if (!(source == "xm"))
 										{
-											if (!(value == "bd"))
+											if (!(source == "bd"))
 											{
-												if (value == "mg")
+												if (source == "mg")
 												{
-													text3 = "咪咕音乐";
+													source = "咪咕音乐";
 												}
 											}
 											else
 											{
-												text3 = "百度音乐";
+												source = "百度音乐";
 											}
 										}
 										else
 										{
-											text3 = "虾米音乐";
+											source = "虾米音乐";
 										}
 									}
 									else
 									{
-										text3 = "酷我音乐";
+										source = "酷我音乐";
 									}
 								}
 								else
 								{
-									text3 = "酷狗音乐";
+									source = "酷狗音乐";
 								}
 							}
 							else
 							{
-								text3 = "网易音乐";
+								source = "网易音乐";
 							}
 						}
 						else
 						{
-							text3 = "腾讯音乐";
+							source = "腾讯音乐";
 						}
 					}
 					this.f1.dSkinGridList2.Rows.AddRow(new object[]
 					{
 						index,
 						listType,
-						text2,
-						text3,
-						text
+						listName,
+						source,
+						url
 					});
 					this.f1.dSkinGridList2.Update();
 					this.f1.setPlayList();
@@ -147,101 +146,101 @@ namespace MusicTools
 			string[] result;
 			try
 			{
-				string text = "";
-				string value = "";
-				string value2 = "";
+				string source = "";
+				string listType = "";
+				string listId = "";
 				// Hosts are tested in this order and only the first branch that matches runs, so a
 				// link containing two known host names is classified by the earlier one.
 				if (key.Contains("music.163.com"))
 				{
-					text = "wy";
+					source = "wy";
 					Match match = Regex.Match(key, "/(\\w+)\\?id=(\\d+)");
 					if (match.Success)
 					{
-						value = match.Groups[1].Value;
-						value2 = match.Groups[2].Value;
+						listType = match.Groups[1].Value;
+						listId = match.Groups[2].Value;
 					}
 					// This runs after the "?id=" pattern and overrides its groups when both match,
 					// so the path form wins.
 					match = Regex.Match(key, "com/(\\w+)/(\\w+)");
 					if (match.Success)
 					{
-						value = match.Groups[1].Value;
-						value2 = match.Groups[2].Value;
+						listType = match.Groups[1].Value;
+						listId = match.Groups[2].Value;
 					}
 				}
 				else if (key.Contains("xiami.com"))
 				{
-					text = "xm";
-					Match match2 = Regex.Match(key, "xiami.com/(\\w+)/(\\w+)");
-					if (match2.Success)
+					source = "xm";
+					Match match = Regex.Match(key, "xiami.com/(\\w+)/(\\w+)");
+					if (match.Success)
 					{
-						value = match2.Groups[1].Value;
-						value2 = match2.Groups[2].Value;
+						listType = match.Groups[1].Value;
+						listId = match.Groups[2].Value;
 					}
 				}
 				else if (key.Contains("y.qq.com"))
 				{
-					text = "qq";
-					Match match3 = Regex.Match(key, "yqq/(\\w+)/(\\w+)\\.htm");
-					if (match3.Success)
+					source = "qq";
+					Match match = Regex.Match(key, "yqq/(\\w+)/(\\w+)\\.htm");
+					if (match.Success)
 					{
-						value = match3.Groups[1].Value;
-						value2 = match3.Groups[2].Value;
+						listType = match.Groups[1].Value;
+						listId = match.Groups[2].Value;
 					}
 					// Takes precedence over the ".htm" pattern above when both match.
-					match3 = Regex.Match(key, "(\\w+)\\/index[\\s\\S]*?&id=(\\d+)");
-					if (match3.Success)
+					match = Regex.Match(key, "(\\w+)\\/index[\\s\\S]*?&id=(\\d+)");
+					if (match.Success)
 					{
-						value = match3.Groups[1].Value;
-						value2 = match3.Groups[2].Value;
+						listType = match.Groups[1].Value;
+						listId = match.Groups[2].Value;
 					}
 				}
 				else if (key.Contains("taihe.com") || key.Contains("baidu.com"))
 				{
-					text = "bd";
-					Match match4 = Regex.Match(key, "com/(\\w+)/(\\w+)");
-					if (match4.Success)
+					source = "bd";
+					Match match = Regex.Match(key, "com/(\\w+)/(\\w+)");
+					if (match.Success)
 					{
-						value = match4.Groups[1].Value;
-						value2 = match4.Groups[2].Value;
+						listType = match.Groups[1].Value;
+						listId = match.Groups[2].Value;
 					}
 				}
 				else if (key.Contains("kugou.com"))
 				{
-					text = "kg";
-					Match match5 = Regex.Match(key, "/(\\w+)/single/(\\w+)\\.htm");
-					if (match5.Success)
+					source = "kg";
+					Match match = Regex.Match(key, "/(\\w+)/single/(\\w+)\\.htm");
+					if (match.Success)
 					{
-						value = match5.Groups[1].Value;
-						value2 = match5.Groups[2].Value;
+						listType = match.Groups[1].Value;
+						listId = match.Groups[2].Value;
 					}
 				}
 				else if (key.Contains("kuwo.cn"))
 				{
-					text = "kw";
-					Match match6 = Regex.Match(key, "cn/(\\w+)/(\\d+)");
-					if (match6.Success)
+					source = "kw";
+					Match match = Regex.Match(key, "cn/(\\w+)/(\\d+)");
+					if (match.Success)
 					{
-						value = match6.Groups[1].Value;
-						value2 = match6.Groups[2].Value;
+						listType = match.Groups[1].Value;
+						listId = match.Groups[2].Value;
 					}
 					// A "cinfo" link replaces the path match with the number after "cinfo_". If no
 					// such number follows, the id becomes empty and the link is rejected.
 					if (key.Contains("cinfo"))
 					{
-						value = "playlist";
-						value2 = Regex.Match(key, "(?<=cinfo_)\\d+").Value;
+						listType = "playlist";
+						listId = Regex.Match(key, "(?<=cinfo_)\\d+").Value;
 					}
 					// Checked last, so a mobile link's "newh5" match overrides both earlier kuwo
 					// results.
 					if (key.Contains("m.kuwo.cn"))
 					{
-						match6 = Regex.Match(key, "newh5/(\\w+)/[\\s\\S]+?id=(\\d+)");
-						if (match6.Success)
+						match = Regex.Match(key, "newh5/(\\w+)/[\\s\\S]+?id=(\\d+)");
+						if (match.Success)
 						{
-							value = match6.Groups[1].Value;
-							value2 = match6.Groups[2].Value;
+							listType = match.Groups[1].Value;
+							listId = match.Groups[2].Value;
 						}
 					}
 				}
@@ -249,18 +248,18 @@ namespace MusicTools
 				{
 					// "sn" has no display-name mapping in the save handler, so it is shown as the
 					// raw code.
-					text = "sn";
-					Match match7 = Regex.Match(key, "album.html[\\s\\S]*?\\?id=(\\d+)");
-					if (match7.Success)
+					source = "sn";
+					Match match = Regex.Match(key, "album.html[\\s\\S]*?\\?id=(\\d+)");
+					if (match.Success)
 					{
-						value = "album";
-						value2 = match7.Groups[1].Value;
+						listType = "album";
+						listId = match.Groups[1].Value;
 					}
 				}
 				result = new string[]
 				{
-					text,
-					value2
+					source,
+					listId
 				};
 			}
 			catch (Exception ex)
