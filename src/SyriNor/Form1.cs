@@ -170,13 +170,13 @@ namespace SyriNor
                 {
                     if(CommonHelper.CheckJson(VersionResult))
                     {
-                        JObject joww = JObject.Parse(VersionResult);
-                        VerId = ((object)joww["VerId"]).ToString();
-                        VerMessage = ((object)joww["VerMessage"]).ToString();
-                        VerMessUrl = ((object)joww["VerMessUrl"]).ToString();
-                        GroupUrl = ((object)joww["GroupUrl"]).ToString();
-                        HelpWeUrl = ((object)joww["HelpWeUrl"]).ToString();
-                        AlipayUrl = ((object)joww["AlipayUrl"]).ToString();
+                        JObject VersionJson = JObject.Parse(VersionResult);
+                        VerId = VersionJson["VerId"].ToString();
+                        VerMessage = VersionJson["VerMessage"].ToString();
+                        VerMessUrl = VersionJson["VerMessUrl"].ToString();
+                        GroupUrl = VersionJson["GroupUrl"].ToString();
+                        HelpWeUrl = VersionJson["HelpWeUrl"].ToString();
+                        AlipayUrl = VersionJson["AlipayUrl"].ToString();
 
 
                         // VerId decides the startup notice. -1 shows the message, opens the page
@@ -202,7 +202,7 @@ namespace SyriNor
                             CommonHelper.BrowserStartUrl(VerMessUrl);
                         }
 
-                        string Version = ((object)joww["Version"]).ToString();
+                        string Version = VersionJson["Version"].ToString();
                         // The Version constructor throws on malformed text. The outer catch then
                         // logs, shows the error and closes the app.
                         Version v1 = new Version(Version);
@@ -264,8 +264,7 @@ namespace SyriNor
                     {
                         // A non-numeric "pingtai" value throws here, and the outer catch then
                         // closes the app.
-                        int pt = Convert.ToInt32(regkey.GetValue("pingtai").ToString());
-                        cb_mType.SelectedIndex = pt;
+                        cb_mType.SelectedIndex = Convert.ToInt32(regkey.GetValue("pingtai").ToString());
                     }
 
                     if (regkey.GetValue("path") == null)
@@ -766,7 +765,7 @@ namespace SyriNor
                 // Form1_Load. Inserting or reordering columns there shifts this index and makes
                 // playback read the wrong cell.
                 string Json = (string)this.Invoke(new Func<string>(() => dSkinGridList1.Rows[bofangID].Cells[10].Value.ToString()));
-                string Geturl = GetMusicUrl(Json)[0].ToString();
+                string Geturl = GetMusicUrl(Json)[0];
                 string mName = CommonHelper.GetSongResult(Json, "SongName") + " - " + CommonHelper.GetSongResult(Json, "ArtistName");
                 string PicURL = CommonHelper.GetAnyUrl(CommonHelper.GetSongResult(Json, "PicUrl"));
 
@@ -939,9 +938,8 @@ namespace SyriNor
                         // here.
                         foreach (KeyValuePair<double, string> word in LrcWord)
                         {
-                            int Val1 = trackBar1.Value;
                             int Val2 = (int)word.Key;
-                            if (Val1 == Val2)
+                            if (trackBar1.Value == Val2)
                             {
                                 for (int i = 0; i < dSkinListBox1.Items.Count; i++)
                                 {
@@ -1060,14 +1058,13 @@ namespace SyriNor
         private void cb_JingYin_CheckedChanged(object sender, EventArgs e)
         {
             // Muting leaves the slider untouched, so unmuting restores the previous level.
-            int temp = trackBar2.Value;
             if (cb_JingYin.Checked)
             {
                 BassPlay.Volume = 0;
             }
             else
             {
-                BassPlay.Volume = temp;
+                BassPlay.Volume = trackBar2.Value;
             }
         }
 
@@ -1102,7 +1099,7 @@ namespace SyriNor
         /// </summary>
         private void ShowDT(string strName)
         {
-            DataTable dt = InitDt(strName.ToString());
+            DataTable dt = InitDt(strName);
             UpdateGV(dt);
         }
 
