@@ -47,7 +47,7 @@ namespace SyriNor
             this.playName = new DSkinLabel();
             this.preBtn = new DSkinButton();
             this.playBtn = new DSkinCheckBox();
-            this.lastBtn = new DSkinButton();
+            this.nextBtn = new DSkinButton();
             this.trackBar1 = new DSkinTrackBar();
             this.lbSum = new DSkinLabel();
             this.cb_JingYin = new DSkinCheckBox();
@@ -142,9 +142,9 @@ namespace SyriNor
             this.playBtn.Text = "播放/暂停";
             this.playBtn.Checked = true;
             this.playBtn.CheckedChanged += new System.EventHandler(this.playBtn_CheckedChanged);
-            this.lastBtn.SetBounds(235, 560, 60, 28);
-            this.lastBtn.Text = "下一曲";
-            this.lastBtn.Click += new System.EventHandler(this.lastBtn_Click);
+            this.nextBtn.SetBounds(235, 560, 60, 28);
+            this.nextBtn.Text = "下一曲";
+            this.nextBtn.Click += new System.EventHandler(this.nextBtn_Click);
             this.trackBar1.SetBounds(305, 560, 340, 28);
             this.trackBar1.Maximum = 100;
             this.trackBar1.MouseDown += new MouseEventHandler(this.trackBar1_MouseDown);
@@ -164,7 +164,7 @@ namespace SyriNor
             this.timer1.Enabled = true;
             this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
             this.ClientSize = new Size(920, 600);
-            this.Controls.AddRange(new Control[] { this.dSkinListBox1, this.dSkinTabControl1, this.pb_Pic, this.playName, this.preBtn, this.playBtn, this.lastBtn, this.trackBar1, this.lbSum, this.cb_JingYin, this.trackBar2 });
+            this.Controls.AddRange(new Control[] { this.dSkinListBox1, this.dSkinTabControl1, this.pb_Pic, this.playName, this.preBtn, this.playBtn, this.nextBtn, this.trackBar1, this.lbSum, this.cb_JingYin, this.trackBar2 });
             this.Load += new System.EventHandler(this.Form1_Load);
         }
     }

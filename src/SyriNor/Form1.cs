@@ -65,7 +65,7 @@ namespace SyriNor
         private System.Windows.Forms.Timer timer1;
         private DSkinTrackBar trackBar1;
         private DSkinButton preBtn;
-        private DSkinButton lastBtn;
+        private DSkinButton nextBtn;
         private DSkinCheckBox playBtn;
         private DSkinLabel playName;
         private DSkinPictureBox loding;
@@ -202,10 +202,10 @@ namespace SyriNor
                             CommonHelper.BrowserStartUrl(VerMessUrl);
                         }
 
-                        string Version = VersionJson["Version"].ToString();
+                        string ServerVersion = VersionJson["Version"].ToString();
                         // The Version constructor throws on malformed text. The outer catch then
                         // logs, shows the error and closes the app.
-                        Version v1 = new Version(Version);
+                        Version v1 = new Version(ServerVersion);
                         Version v2 = new Version(Application.ProductVersion);
                         // Equal versions construct the group-verification form. Any difference,
                         // older or newer, constructs the update form.
@@ -702,7 +702,7 @@ namespace SyriNor
             QieGe(-1);
         }
 
-        private void lastBtn_Click(object sender, EventArgs e)
+        private void nextBtn_Click(object sender, EventArgs e)
         {
             QieGe(1);
         }
@@ -862,7 +862,7 @@ namespace SyriNor
                 LrcWord = Lrc.InitLrc(lrc.ToString()).LrcWord;
 
                 int count = LrcWord.Count;
-                int DqC = 0;
+                int lineCount = 0;
 
                 foreach (KeyValuePair<double, string> word in LrcWord)
                 {
@@ -887,16 +887,16 @@ namespace SyriNor
                         dl.TextRenderMode = System.Drawing.Text.TextRenderingHint.AntiAlias;
                         dbc.Controls.Add(dl);
 
-                        DqC += 1;
+                        lineCount += 1;
                         // This is the scroll fraction for this line. With 100 entries, the 3rd
                         // kept line gives 3/100 = 0.03 and the 4th gives 0.04. count includes
-                        // entries with empty text, but DqC counts only the lines actually added.
-                        Double DblResult = Convert.ToDouble(DqC) / Convert.ToDouble(count);
+                        // entries with empty text, but lineCount counts only the lines actually added.
+                        Double scrollValue = Convert.ToDouble(lineCount) / Convert.ToDouble(count);
                         // Fractions below 0.03555 become 0, so the first few lines keep the list
                         // scrolled to the top instead of nudging it slightly.
-                        if (DblResult < 0.03555) DblResult = 0.0d;
+                        if (scrollValue < 0.03555) scrollValue = 0.0d;
 
-                        dbc.Tag = DblResult;
+                        dbc.Tag = scrollValue;
                         dSkinListBox1.Items.Add(dbc);
                     }
                 }
@@ -938,15 +938,15 @@ namespace SyriNor
                         // here.
                         foreach (KeyValuePair<double, string> word in LrcWord)
                         {
-                            int Val2 = (int)word.Key;
-                            if (trackBar1.Value == Val2)
+                            int wordTime = (int)word.Key;
+                            if (trackBar1.Value == wordTime)
                             {
                                 for (int i = 0; i < dSkinListBox1.Items.Count; i++)
                                 {
                                     DuiBaseControl dbc = dSkinListBox1.Items[i];
                                     if (dbc.Controls.Count > 0)
                                     {
-                                        if (Val2 == Convert.ToDouble(((DuiLabel)dbc.Controls[0]).Tag.ToString()))
+                                        if (wordTime == Convert.ToDouble(((DuiLabel)dbc.Controls[0]).Tag.ToString()))
                                         {
                                             ((DuiLabel)dbc.Controls[0]).ForeColor = Color.Red;
                                             // Scrolls the list to the fraction stored on the item
