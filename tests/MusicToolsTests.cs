@@ -31,12 +31,12 @@ namespace MusicTools.Tests
         }
     }
 
-    public class JobTests : IClassFixture<ServerFixture>, IDisposable
+    public class MusicToolsTests : IClassFixture<ServerFixture>, IDisposable
     {
         private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
         private Form1 form;
 
-        public JobTests() => Registry.CurrentUser.DeleteSubKeyTree("Software\\MusicTools", false);
+        public MusicToolsTests() => Registry.CurrentUser.DeleteSubKeyTree("Software\\MusicTools", false);
 
         public void Dispose() => form?.Dispose();
 
